@@ -35,8 +35,8 @@ namespace Barcoder
       /// </summary>
       public static void CreatePdfBarcodes(string fileName)
       {
-         // A4 pages; the column is the page's width less the margins.
-         const float margin = 50, column = 495;
+         // A4 pages; the column is the page's width less margins of 50.
+         const float column = 495;
          using var document = new PdfDocument();
          var font = new XFont(SKTypeface.Default.FamilyName, 12);
 
