@@ -81,14 +81,16 @@ namespace Barcoder
       /// </summary>
       public static BitMatrix CreateMatrix(BarcodeType type, string content, bool addChecksum)
       {
-         // Code39's optional check character, which ZXing does not add: the values' sum modulo 43.
-         if (addChecksum && type == BarcodeType.Code39)
+         // Code39's optional check character, which ZXing does not add: the values' sum modulo 43. It
+         // is there for content in Code39's own characters; ZXing writes others in full ASCII.
+         if (addChecksum && type == BarcodeType.Code39 && content.All(c => Code39Chars.Contains(c)))
             content += Code39Chars[content.Sum(c => Code39Chars.IndexOf(c)) % 43];
 
          // ZXing leaves DataMatrix and Aztec without the quiet zone that it gives the other types.
          var writer = new BarcodeWriterGeneric { Format = ToFormat(type), Options = new EncodingOptions() };
          if (type is BarcodeType.DataMatrix or BarcodeType.Aztec)
             writer.Options.Margin = 2;
+         // ZXing writes one-dimensional types a single row high unless it is given a height.
          var matrix = writer.Encode(content);
          if (IsOneDimensional(type))
          {
