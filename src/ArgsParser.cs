@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Reflection;
 using global::Opait.Barcode;
 
@@ -35,9 +36,8 @@ namespace Barcoder
          {
             string arg = args[idx];
 
-            // An empty-string argument makes arg[0] throw IndexOutOfRangeException, which Main
-            // does not catch.
-            if (arg[0] != '-')
+            // An empty-string argument is positional too.
+            if (!arg.StartsWith('-'))
             {
                // Positional arguments fill content, output and other in order; their count selects
                // the mode: one decodes, two encode an image, three stamp a PDF.
@@ -136,22 +136,20 @@ namespace Barcoder
                            Options.Password = value;
                            break;
                         case "-left":
-                           // A value that does not parse as a float is ignored silently, leaving
-                           // the previous setting in place.
-                           if (float.TryParse(value, out float left))
-                              Options.Encoder.Left = left;
+                           if (!ParseNumber(arg, value, out Options.Encoder.Left))
+                              return false;
                            break;
                         case "-bottom":
-                           if (float.TryParse(value, out float bottom))
-                              Options.Encoder.Bottom = bottom;
+                           if (!ParseNumber(arg, value, out Options.Encoder.Bottom))
+                              return false;
                            break;
                         case "-width":
-                           if (float.TryParse(value, out float width))
-                              Options.Encoder.Width = width;
+                           if (!ParseNumber(arg, value, out Options.Encoder.Width))
+                              return false;
                            break;
                         case "-height":
-                           if (float.TryParse(value, out float height))
-                              Options.Encoder.Height = height;
+                           if (!ParseNumber(arg, value, out Options.Encoder.Height))
+                              return false;
                            break;
                         case "-pages":
                            // One page list serves both encoding and decoding; only the one used by
@@ -186,9 +184,8 @@ namespace Barcoder
                Options.OutputFile = output;
             else
             {
-               // Both PDF paths get a ".pdf" extension forced on them, so "in.doc" becomes
-               // "in.pdf".
-               Options.PdfFile = Path.ChangeExtension(output, ".pdf");
+               // The source PDF is read as named; the output gets a ".pdf" extension.
+               Options.PdfFile = output;
                Options.OutputFile = Path.ChangeExtension(other, ".pdf");
             }
          }
@@ -250,6 +247,17 @@ namespace Barcoder
          }
       }
 
+
+      /// <summary>
+      /// Numbers take a dot for decimals on every machine; a value that is no number is an error.
+      /// </summary>
+      private static bool ParseNumber(string arg, string value, out float number)
+      {
+         if (float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
+            return true;
+         PrintError("Error, invalid number for " + arg + ": " + value);
+         return false;
+      }
 
       /// <summary>
       /// Every error message is preceded by the header so the tool name and version appear with it.
