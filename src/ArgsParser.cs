@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.Reflection;
-using global::Opait.Barcode;
+using Opait.Barcode;
 
 namespace Barcoder
 {

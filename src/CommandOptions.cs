@@ -1,4 +1,4 @@
-using global::Opait.Barcode;
+using Opait.Barcode;
 
 namespace Barcoder
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using global::Opait.Barcode;
+using Opait.Barcode;
 using PDFtoImage;
 using SkiaSharp;
 using ZXing;

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
-using global::Opait.Barcode;
+using Opait.Barcode;
 using PdfSharpCore.Drawing;
 using PdfSharpCore.Pdf.IO;
 using SkiaSharp;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using global::Opait.Barcode;
+using Opait.Barcode;
 using PdfSharpCore.Drawing;
 using PdfSharpCore.Pdf;
 using SkiaSharp;

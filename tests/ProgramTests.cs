@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using global::Opait.Barcode;
+using Opait.Barcode;
 using PDFtoImage;
 using PdfSharpCore.Pdf;
 using SkiaSharp;
