@@ -57,8 +57,8 @@ namespace Barcoder
             {
                // A leading "--" is trimmed to "-" so "--verbose" and "-verbose" match the same
                // case; matching ignores case.
-               string Arg = (arg.StartsWith("--") ? arg.Substring(1) : arg).ToLower();
-               switch (Arg)
+               string option = (arg.StartsWith("--") ? arg.Substring(1) : arg).ToLower();
+               switch (option)
                {
                   // Help, test and format listing options act at once and return false, so Main
                   // exits with 1 and later arguments are ignored.
@@ -118,7 +118,7 @@ namespace Barcoder
 
                      // An unknown option that has a following argument reaches this inner switch
                      // and fails here, after that argument has been consumed.
-                     switch (Arg)
+                     switch (option)
                      {
                         case "-format":
                            // Enum.TryParse is case-sensitive here and also accepts numeric
