@@ -162,7 +162,7 @@ namespace Barcoder
                      } break;
                   }
                }
-            } // end else (arg[0] == '-')
+            } // end else (arg starts with '-')
          }
 
          // With no positional argument there is nothing to do, so usage is shown and parsing
